@@ -45,6 +45,27 @@ namespace BuildTool.Tests
         /// <summary>Writes options.json with ToolPath at the work folder and the given keys.</summary>
         private void Options(string keys) => Write("options.json", $$"""{"Version":"2.1.0","ToolPath":"{{dir}}",{{keys}}}""");
 
+        /// <summary>
+        /// Copies the Python stand-in to python/, the default PythonDir, and writes the scripts a
+        /// and b and the file notes.txt into main/.
+        /// </summary>
+        private void Python()
+        {
+            var stub = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/python");
+            Directory.CreateDirectory(Path.Combine(dir, "python"));
+            foreach (var file in Directory.GetFiles(stub))
+                File.Copy(file, Path.Combine(dir, "python", Path.GetFileName(file)));
+            Write("main/a.py", "print('a')");
+            Write("main/b.py", "print('b')");
+            Write("main/notes.txt", "notes");
+        }
+
+        private const string Entries = """
+            "SitePackagesInstalls":["pkg"],"CopyFiles":["notes.txt"],"Datas":[
+            {"Method":"PyInstaller","Name":"a","Console":true,"OneFile":true},
+            {"Method":"PyInstaller","Name":"b","Icon":"b.ico"}]
+            """;
+
         [Fact]
         public void FirstStartWritesDefaultAndBuildsNothing()
         {
@@ -69,20 +90,20 @@ namespace BuildTool.Tests
         }
 
         [Fact]
-        public void BadMethodAndIconWarnWithTheirIndex()
+        public void BadMethodAndIconWarnWithTheirIndexAndStillBuild()
         {
+            Python();
             Options("""
                 "SitePackagesInstalls":[],"CopyFiles":[],"Datas":[
-                {"Method":"Nuitka","Name":"a"},
-                {"Method":"PyInstaller","Name":"b","Icon":"b.png"},
-                {"Method":"nuitka","Name":"c","Icon":"c.exe"}]
+                {"Method":"Nuitka","Name":"a","Icon":"a.exe"},
+                {"Method":"nuitka","Name":"b","Icon":"b.png"}]
                 """);
             var output = Run();
             Assert.Contains("""options.json:["Datas"][0]["Method"]""", output);
+            Assert.Contains("""options.json:["Datas"][1]["Method"]""", output);
             Assert.Contains("""options.json:["Datas"][1]["Icon"]""", output);
-            Assert.Contains("""options.json:["Datas"][2]["Method"]""", output);
-            Assert.DoesNotContain("""[1]["Method"]""", output);
-            Assert.DoesNotContain("""[2]["Icon"]""", output);
+            Assert.DoesNotContain("""[0]["Icon"]""", output);
+            Assert.True(Exists("compiled/a/a") && Exists("compiled/b/b"));
         }
 
         [Fact]
@@ -95,6 +116,60 @@ namespace BuildTool.Tests
             Assert.Contains("Object reference not set", output);
             Assert.Contains("Config..ctor", output);
             Assert.False(Exists("main"));
+        }
+        [Fact]
+        public void EntriesBuildOneAfterAnotherThenCleanUpAndCopy()
+        {
+            Python();
+            Directory.CreateDirectory(Path.Combine(dir, "python", "Lib\\site-packages", "pyinstaller"));
+            Write("compiled/stale", "");
+            Options(Entries);
+            var output = Run();
+            Assert.DoesNotContain("installed pyinstaller", output);
+            Assert.Equal(2, output.Split("installed pkg").Length);
+            Assert.True(output.IndexOf("built compiled/a") < output.IndexOf("built compiled/b/b"));
+            Assert.Equal("print('a')", Read("compiled/a"));
+            Assert.Equal("print('b')", Read("compiled/b/b"));
+            Assert.Equal("notes", Read("compiled/notes.txt"));
+            Assert.False(Exists("compiled/stale") || Exists("spec") || Exists("build"));
+        }
+
+        [Fact]
+        public void AsyncBuildsEveryEntryBeforeTheCopy()
+        {
+            Python();
+            Options("\"Async\":true," + Entries);
+            var output = Run();
+            Assert.True(Exists("compiled/a") && Exists("compiled/b/b") && Exists("compiled/notes.txt"));
+            Assert.Contains("main.Success", output);
+        }
+
+        [Fact]
+        public void DebugModeKeepsSpecAndBuild()
+        {
+            Python();
+            Options("\"DebugMode\":true," + Entries);
+            Run();
+            Assert.True(Exists("build/a") && Exists("build/b"));
+            Assert.Equal("main\\a.py --specpath spec --distpath compiled --log-level WARN --console --onefile\n", Read("spec/a.spec"));
+            Assert.Equal("main\\b.py --specpath spec --distpath compiled --log-level WARN --noconsole --onedir --icon ..\\icon\\b.ico\n", Read("spec/b.spec"));
+        }
+
+        [Fact]
+        public void FailingEntryAndMissingCopyFileArePrintedNotThrown()
+        {
+            Python();
+            Options("""
+                "SitePackagesInstalls":[],"CopyFiles":["missing.txt"],"Datas":[
+                {"Method":"PyInstaller","Name":"a","PythonDir":"nopip"},
+                {"Method":"PyInstaller","Name":"b"}]
+                """);
+            var output = Run();
+            Assert.Contains("nopip/Scripts\\pip.exe", output);
+            Assert.Contains("nopip/Scripts\\pyinstaller.exe", output);
+            Assert.True(Exists("compiled/b/b"));
+            Assert.Contains("missing.txt", output);
+            Assert.DoesNotContain("main.Success", output);
         }
     }
 }
