@@ -87,7 +87,7 @@ namespace BuildTool
                 return;//已经安装该包了
             try
             {
-                var process = OSSystem(Path.Combine(path,"Scripts\\pip.exe"), "install " + package);
+                using var process = OSSystem(Path.Combine(path,"Scripts\\pip.exe"), "install " + package);
                 process.Start();
                 process.WaitForExit();
             }
@@ -112,9 +112,11 @@ namespace BuildTool
                 var path = Path.Combine(Option.ToolPath, data.PythonDir);
                 InstallPackage("pyinstaller", path);
                 InstallPackages(Option.SitePackagesInstalls, path);
-                var process = OSSystem(Path.Combine(path,"Scripts\\pyinstaller.exe"), data.GetArgument());
+                using var process = OSSystem(Path.Combine(path,"Scripts\\pyinstaller.exe"), data.GetArgument());
                 process.Start();
                 process.WaitForExit();
+                if (process.ExitCode != 0)
+                    throw new Exception($"pyinstaller exited with code {process.ExitCode}");
                 Log.Write($"Task Success, time: {TICK.D_Second() - tick}", LogLevel.Debug);
             }
             catch (Exception e)
