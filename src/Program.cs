@@ -149,17 +149,17 @@ namespace BuildTool
             }
             return true;
         }
-        private static Process OSSystem(string f,string a)
+        private static Process OSSystem(string fileName,string arguments)
         {
-            var p = new Process();
-            p.StartInfo = new ProcessStartInfo();
-            p.StartInfo.FileName = f;
-            p.StartInfo.Arguments = a;
-            p.StartInfo.CreateNoWindow = false;
+            var process = new Process();
+            process.StartInfo = new ProcessStartInfo();
+            process.StartInfo.FileName = fileName;
+            process.StartInfo.Arguments = arguments;
+            process.StartInfo.CreateNoWindow = false;
             // UseShellExecute false launches the exe directly, so FileName must be a full path to
             // an executable.
-            p.StartInfo.UseShellExecute = false;
-            return p;
+            process.StartInfo.UseShellExecute = false;
+            return process;
         }
     }
 }
